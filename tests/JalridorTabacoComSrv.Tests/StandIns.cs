@@ -1,0 +1,106 @@
+using System;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using CalvaFen;
+using Xunit;
+
+namespace JalridorTabacoComSrv.Tests
+{
+    // Starts the stand-ins of stubs/ (built with the solution) for the tests, and gives each
+    // test a company database made from db/schema.sql.
+    public sealed class StandIns : IDisposable
+    {
+        public const string Server = "127.0.0.1,14330";
+        public const string Login = "tabaco";
+        public const string Password = "tabaco";
+
+        public static readonly string Root = FindRoot();
+        private readonly Process mSqlServer;
+
+        public StandIns()
+        {
+            mSqlServer = Start("SqlServerStandIn", "--port 14330", 14330);
+        }
+
+        private static string FindRoot()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "db", "schema.sql"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            return dir;
+        }
+
+        private static Process Start(string name, string args, int port)
+        {
+            string configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')).Parent.Name;
+            string dll = Path.Combine(Root, "stubs", name, "bin", configuration, "net10.0", name + ".dll");
+            Process p = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" {1}", dll, args)) { UseShellExecute = false, RedirectStandardOutput = true });
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", port)) return p;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(200);
+                }
+            }
+            throw new InvalidOperationException(name + " did not start");
+        }
+
+        public static string ConnectionString(string database)
+        {
+            return CalvaFenCommon.MainMod.ConnStrManual(Server, database, Login, Password);
+        }
+
+        // A new company database from db/schema.sql
+        public string NewCompany()
+        {
+            string db = "TabacoTeste" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Execute("master", "Create Database " + db);
+            string schema = string.Join("\n", File.ReadAllLines(Path.Combine(Root, "db", "schema.sql")).Where(l => l.Trim().ToUpper() != "GO"));
+            Execute(db, schema);
+            return db;
+        }
+
+        public static int Execute(string database, string sql, params object[] values)
+        {
+            return (int)Run(database, sql, values, cmd => cmd.ExecuteNonQuery());
+        }
+
+        public static object Scalar(string database, string sql, params object[] values)
+        {
+            return Run(database, sql, values, cmd => cmd.ExecuteScalar());
+        }
+
+        private static object Run(string database, string sql, object[] values, Func<SqlCommand, object> run)
+        {
+            using (SqlConnection conn = new SqlConnection(ConnectionString(database)))
+            using (SqlCommand cmd = new SqlCommand(sql, conn))
+            {
+                for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                conn.Open();
+                return run(cmd);
+            }
+        }
+
+        public static Empresa NewEmpresa(string database, bool writeLog = false, string dataMuda_v2 = "2019-05-20")
+        {
+            return new Empresa(Server, database, Login, Password, writeLog, dataMuda_v2);
+        }
+
+        public void Dispose()
+        {
+            mSqlServer.Kill();
+        }
+    }
+
+    [CollectionDefinition("StandIns")]
+    public class StandInsCollection : ICollectionFixture<StandIns>
+    {
+    }
+}
