@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using CalvaFen;
 using Xunit;
@@ -18,12 +20,20 @@ namespace JalridorTabacoComSrv.Tests
         public const string Login = "tabaco";
         public const string Password = "tabaco";
 
+        public const string Services = "http://127.0.0.1:18081";
+        public const string IncmClient = "incm";
+        public const string IncmSecret = "incm-secret";
+        public const string RouterClient = "router";
+        public const string RouterSecret = "router-secret";
+
         public static readonly string Root = FindRoot();
         private readonly Process mSqlServer;
+        private readonly Process mServices;
 
         public StandIns()
         {
             mSqlServer = Start("SqlServerStandIn", "--port 14330", 14330);
+            mServices = Start("IncmRouterStandIn", "--port 18081 --ui-credit 100", 18081);
         }
 
         private static string FindRoot()
@@ -67,6 +77,51 @@ namespace JalridorTabacoComSrv.Tests
             return db;
         }
 
+        // A company whose Tbc_Config points at the INCM and router stand-in, with its secrets
+        // stored encrypted as CSSL.Decrypt reads them
+        public string NewConfiguredCompany(string incmSecret = IncmSecret, string contribuinte = "500000000")
+        {
+            string db = NewCompany();
+            Execute(db, "Insert Into ParamGeral (ContribuinteEmpresa) Values (@p0)", contribuinte);
+            Execute(db, "Insert Into Tbc_Config (INCMIdentificacao, INCMChave, INCMEnderecoServico, INCMEnderecoAutentica, INCMToken, " +
+                "DentsuIdentificacao, DentsuChave, DentsuEnderecoServico, DentsuEnderecoAutentica, DentsuToken, DentsuEnderecoServicoRouter) " +
+                "Values (@p0, @p1, @p2, @p3, '', @p4, @p5, @p6, @p7, '', @p6)",
+                IncmClient, Encrypt(incmSecret), Services + "/incm", Services + "/incm/auth",
+                RouterClient, Encrypt(RouterSecret), Services + "/router", Services + "/router/auth");
+            return db;
+        }
+
+        public static string Encrypt(string secret)
+        {
+            using (Aes aes = Aes.Create())
+            using (SHA256 sha = SHA256.Create())
+            {
+                aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes(CalvaFenCommon.MainMod.bEnc));
+                byte[] plain = Encoding.UTF8.GetBytes(secret);
+                byte[] cipher = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
+                return Convert.ToBase64String(aes.IV.Concat(cipher).ToArray());
+            }
+        }
+
+        // Starts the service's timer and waits until the condition holds
+        public static void RunUntil(Empresa empresa, string database, string condition)
+        {
+            empresa.RefreshConfig();
+            try
+            {
+                for (int i = 0; i < 100 && Count(database, condition) == 0; i++) Thread.Sleep(200);
+            }
+            finally
+            {
+                empresa.StopProcesses();
+            }
+        }
+
+        private static int Count(string database, string condition)
+        {
+            return (int)Scalar(database, "Select Count(*) From " + condition);
+        }
+
         public static int Execute(string database, string sql, params object[] values)
         {
             return (int)Run(database, sql, values, cmd => cmd.ExecuteNonQuery());
@@ -96,6 +151,7 @@ namespace JalridorTabacoComSrv.Tests
         public void Dispose()
         {
             mSqlServer.Kill();
+            mServices.Kill();
         }
     }
 
