@@ -25,11 +25,16 @@ public sealed class Tokens(int lifetime)
 
 public static class Answer
 {
-    public static IResult Ok(JsonObject body) => Results.Json(body, statusCode: 202);
+    public static IResult Ok(JsonObject body)
+    {
+        body["Status"] = "202";
+        return Results.Json(body, statusCode: 202);
+    }
 
     public static IResult Error(string code, string errorCode, string description, int status = 400) =>
         Results.Json(new JsonObject
         {
+            ["Status"] = status.ToString(),
             ["Code"] = code,
             ["Errors"] = new JsonArray(new JsonObject { ["Error_Code"] = errorCode, ["Error_Descr"] = description }),
         }, statusCode: status);
@@ -143,7 +148,7 @@ public sealed class Incm(int uiCredit)
                 ["F_City"] = Field("F_City", "F_Municipality"),
             });
         }
-        return Answer.Ok(new JsonObject { ["Code"] = code, ["Req_EO_ID"] = eo.EoId, ["Tax_N"] = eo.TaxN, ["Facility_List"] = list });
+        return Answer.Ok(new JsonObject { ["Code"] = code, ["Errors"] = new JsonArray(), ["Req_EO_ID"] = eo.EoId, ["Tax_N"] = eo.TaxN, ["F_ID"] = fId, ["Facility_List"] = list });
     }
 
     private IResult RegisterFacility(string code, JsonObject m)

@@ -21,6 +21,8 @@ namespace JalridorTabacoComSrv.Tests
         public const string Password = "tabaco";
 
         public const string Services = "http://127.0.0.1:18081";
+        // DataMuda_v2 of a company that still sends version 1 messages
+        public const string V1 = "2099-01-01";
         public const string IncmClient = "incm";
         public const string IncmSecret = "incm-secret";
         public const string RouterClient = "router";
@@ -48,6 +50,10 @@ namespace JalridorTabacoComSrv.Tests
             string configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')).Parent.Name;
             string dll = Path.Combine(Root, "stubs", name, "bin", configuration, "net10.0", name + ".dll");
             Process p = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" {1}", dll, args)) { UseShellExecute = false, RedirectStandardOutput = true });
+            // what the stand-in writes goes to a log of its own in the temporary folder
+            StreamWriter log = new StreamWriter(Path.Combine(Path.GetTempPath(), name + ".log")) { AutoFlush = true };
+            p.OutputDataReceived += (sender, e) => { lock (log) log.WriteLine(e.Data); };
+            p.BeginOutputReadLine();
             for (int i = 0; i < 100; i++)
             {
                 try
@@ -115,6 +121,41 @@ namespace JalridorTabacoComSrv.Tests
             {
                 empresa.StopProcesses();
             }
+        }
+
+        // One of the timer's ProcessaRegisto_* calls, on a connection of its own
+        public static void Processa(Empresa empresa, string database, Func<SqlConnection, bool> call)
+        {
+            empresa.RefreshConfig(false);
+            using (SqlConnection conn = new SqlConnection(ConnectionString(database)))
+            {
+                conn.Open();
+                call(conn);
+            }
+        }
+
+        public static int LastRow(string database, string table)
+        {
+            return (int)Scalar(database, "Select Max(NumRegisto) From " + table);
+        }
+
+        public static int InsertReo(string database, string cliente, string taxN)
+        {
+            Execute(database, "Insert Into Tbc_RegistosEO (Estado, Evento, Code, EO_Cliente, EO_Profile, EO_Name1, EO_Address, EO_CountryReg, " +
+                "EO_Email, VAT_R, VAT_N, TAX_N, EO_ExciseNumber1, OtherEOID_R, Reg_3RD) " +
+                "Values ('P', 'REO', NEWID(), @p0, '1;2', 'Tabacaria Teste', 'Rua Direita 1', 'PT', 'eo@teste.pt', 1, @p1, @p1, 0, 0, 0)", cliente, taxN);
+            return LastRow(database, "Tbc_RegistosEO");
+        }
+
+        // An economic operator registered through the service: REO, then IEO once the ERP sets the row to E
+        public static string RegisterOperator(string database, string cliente)
+        {
+            Empresa empresa = NewEmpresa(database, false, V1);
+            int row = InsertReo(database, cliente, new Random().Next(100000000, 999999999).ToString());
+            Processa(empresa, database, conn => empresa.ProcessaRegisto_RegistosEO(conn, row));
+            Execute(database, "Update Tbc_RegistosEO Set Estado='E' Where NumRegisto=@p0", row);
+            Processa(empresa, database, conn => empresa.ProcessaRegisto_RegistosEO(conn, row));
+            return (string)Scalar(database, "Select EO_ID From Tbc_RegistosEO Where NumRegisto=@p0", row);
         }
 
         private static int Count(string database, string condition)
