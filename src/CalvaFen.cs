@@ -231,7 +231,8 @@ namespace CalvaFen
 
 				if (startTimer)
 				{
-					this.mCheckTasks = new System.Threading.Timer(new TimerCallback(TimerTask), null, 0, -1);
+					this.mCheckTasks = new System.Threading.Timer(new TimerCallback(TimerTask), null, -1, -1);
+					this.mCheckTasks.Change(0, -1);
 				}
 			}
 			catch(Exception ex)

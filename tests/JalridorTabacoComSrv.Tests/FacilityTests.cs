@@ -13,15 +13,6 @@ namespace JalridorTabacoComSrv.Tests
             mStandIns = standIns;
         }
 
-        private static int InsertFacility(string db, string evento, string fId, string code = null)
-        {
-            StandIns.Execute(db, "Insert Into Tbc_RegistosInst (Estado, Evento, Code, EO_Cliente, F_ID, GLN, F_Address, F_StreetNumber, F_PostalCode, " +
-                "F_City, F_Country, F_Type, F_Type_Other, F_Status, F_ExciseNumber1, OtherFID_R, TipoRegisto, PrevFID_B) " +
-                "Values ('P', @p0, IsNull(@p2, NEWID()), 'C001', @p1, '', 'Rua do Armazém', '10', '1000-001', 'Lisboa', 'PT', 1, '', 1, 0, 0, 'Instalação', 0)",
-                evento, fId, (object)code ?? System.DBNull.Value);
-            return StandIns.LastRow(db, "Tbc_RegistosInst");
-        }
-
         private static void Process(string db, Empresa empresa, int row)
         {
             StandIns.Processa(empresa, db, conn => empresa.ProcessaRegisto_RegistosInst(conn, row));
@@ -37,7 +28,7 @@ namespace JalridorTabacoComSrv.Tests
         {
             string db = mStandIns.NewConfiguredCompany();
             StandIns.RegisterOperator(db, "C001");
-            int v1 = InsertFacility(db, "RFA", ""), v2 = InsertFacility(db, "RFA", "");
+            int v1 = StandIns.InsertFacility(db, "C001", "RFA", ""), v2 = StandIns.InsertFacility(db, "C001", "RFA", "");
 
             Process(db, StandIns.NewEmpresa(db, false, StandIns.V1), v1);
             Process(db, StandIns.NewEmpresa(db), v2);
@@ -51,12 +42,12 @@ namespace JalridorTabacoComSrv.Tests
         {
             string db = mStandIns.NewConfiguredCompany();
             StandIns.RegisterOperator(db, "C001");
-            int rfa = InsertFacility(db, "RFA", "");
+            int rfa = StandIns.InsertFacility(db, "C001", "RFA", "");
             Empresa v1 = StandIns.NewEmpresa(db, false, StandIns.V1), v2 = StandIns.NewEmpresa(db);
             Process(db, v1, rfa);
             string fId = FacilityId(db, rfa);
 
-            int cfa1 = InsertFacility(db, "CFA", fId), cfa2 = InsertFacility(db, "CFA", fId), dfa = InsertFacility(db, "DFA", fId);
+            int cfa1 = StandIns.InsertFacility(db, "C001", "CFA", fId), cfa2 = StandIns.InsertFacility(db, "C001", "CFA", fId), dfa = StandIns.InsertFacility(db, "C001", "DFA", fId);
             Process(db, v1, cfa1);
             Process(db, v2, cfa2);
             Process(db, v1, dfa);
@@ -72,14 +63,14 @@ namespace JalridorTabacoComSrv.Tests
             string db = mStandIns.NewConfiguredCompany();
             StandIns.RegisterOperator(db, "C001");
             Empresa empresa = StandIns.NewEmpresa(db, false, StandIns.V1);
-            int rfa = InsertFacility(db, "RFA", "");
+            int rfa = StandIns.InsertFacility(db, "C001", "RFA", "");
             Process(db, empresa, rfa);
-            int repeated = InsertFacility(db, "RFA", "", (string)StandIns.Scalar(db, "Select Code From Tbc_RegistosInst Where NumRegisto=@p0", rfa));
+            int repeated = StandIns.InsertFacility(db, "C001", "RFA", "", (string)StandIns.Scalar(db, "Select Code From Tbc_RegistosInst Where NumRegisto=@p0", rfa));
             Process(db, empresa, repeated);
             Assert.Equal(1, StandIns.Scalar(db, "Select Count(*) From Tbc_RegistosInst Where NumRegisto=@p0 and Estado='R' and Status='403'", repeated));
 
             StandIns.Execute(db, "Update Tbc_Config Set INCMChave='not-the-secret'");
-            int unauthorised = InsertFacility(db, "RFA", "");
+            int unauthorised = StandIns.InsertFacility(db, "C001", "RFA", "");
             Process(db, empresa, unauthorised);
             Assert.Equal(1, StandIns.Scalar(db, "Select Count(*) From Tbc_RegistosInst Where NumRegisto=@p0 and Estado='P' and Status='401'", unauthorised));
         }
@@ -90,7 +81,7 @@ namespace JalridorTabacoComSrv.Tests
             string db = mStandIns.NewConfiguredCompany();
             string eoId = StandIns.RegisterOperator(db, "C001");
             Empresa empresa = StandIns.NewEmpresa(db, false, StandIns.V1);
-            int kept = InsertFacility(db, "RFA", ""), missing = InsertFacility(db, "RFA", "");
+            int kept = StandIns.InsertFacility(db, "C001", "RFA", ""), missing = StandIns.InsertFacility(db, "C001", "RFA", "");
             Process(db, empresa, kept);
             Process(db, empresa, missing);
             string missingId = FacilityId(db, missing);

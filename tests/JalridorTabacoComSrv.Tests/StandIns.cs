@@ -158,6 +158,25 @@ namespace JalridorTabacoComSrv.Tests
             return (string)Scalar(database, "Select EO_ID From Tbc_RegistosEO Where NumRegisto=@p0", row);
         }
 
+        public static int InsertFacility(string db, string cliente, string evento, string fId, string code = null)
+        {
+            Execute(db, "Insert Into Tbc_RegistosInst (Estado, Evento, Code, EO_Cliente, F_ID, GLN, F_Address, F_StreetNumber, F_PostalCode, " +
+                "F_City, F_Country, F_Type, F_Type_Other, F_Status, F_ExciseNumber1, OtherFID_R, TipoRegisto, PrevFID_B) " +
+                "Values ('P', @p0, IsNull(@p2, NEWID()), @p3, @p1, '', 'Rua do Armazém', '10', '1000-001', 'Lisboa', 'PT', 1, '', 1, 0, 0, 'Instalação', 0)",
+                evento, fId, (object)code ?? DBNull.Value, cliente);
+            return LastRow(db, "Tbc_RegistosInst");
+        }
+
+        // The company's own operator and its facility (EO_Cliente ''), which the movements are sent for
+        public static string[] RegisterCompany(string db)
+        {
+            string eoId = RegisterOperator(db, "");
+            int rfa = InsertFacility(db, "", "RFA", "");
+            Empresa empresa = NewEmpresa(db, false, V1);
+            Processa(empresa, db, conn => empresa.ProcessaRegisto_RegistosInst(conn, rfa));
+            return new[] { eoId, (string)Scalar(db, "Select F_ID From Tbc_RegistosInst Where NumRegisto=@p0", rfa) };
+        }
+
         private static int Count(string database, string condition)
         {
             return (int)Scalar(database, "Select Count(*) From " + condition);

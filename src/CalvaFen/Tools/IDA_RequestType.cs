@@ -25,7 +25,7 @@ namespace CalvaFen
         public String[] Deact_upUI {
             get
             {
-                if (this.Deact_Reason1 == 1)
+                if (this.Deact_Type == 1)
                 {
                     return mUIS.ToArray();
                 }
@@ -41,7 +41,7 @@ namespace CalvaFen
         {
             get
             {
-                if (this.Deact_Reason1 == 2)
+                if (this.Deact_Type == 2)
                 {
                     return mUIS.ToArray();
                 }
