@@ -3254,8 +3254,8 @@ namespace CalvaFen
             lEtl.Transport_cont1 = 0;
             lEtl.EMCS = 0;
 
-            lEtl.aUIs.AddRange(taUis);
-            lEtl.upUIs.AddRange(tuUis);
+            lEtl.aUIs = new List<string>(taUis);
+            lEtl.upUIs = new List<string>(tuUis);
 
             Service_Response resp = (Service_Response)this.mDentsuCom.MakeRequest("", lEtl, true);
 

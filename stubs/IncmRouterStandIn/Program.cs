@@ -70,8 +70,11 @@ app.MapPost("/{realm}/{**path}", async (string realm, string path, HttpRequest r
     {
         return Answer.Error("", "INVALID_JSON", "The request is not a JSON object");
     }
-    if (realm == "incm") return incm.Handle(path ?? "", message);
-    return router.Handle(message, body.ToArray(), req.Headers["X-OriginalHash"].ToString());
+    IResult result = realm == "incm" ? incm.Handle(path ?? "", message)
+        : router.Handle(message, body.ToArray(), req.Headers["X-OriginalHash"].ToString());
+    // one line a request: where it went, its Message_Type and the answer's status
+    Console.WriteLine($"{realm}/{path} {Answer.Text(message, "Message_Type")} {(result as IStatusCodeHttpResult)?.StatusCode}");
+    return result;
 });
 
 Console.WriteLine("INCM and router stand-in listening on http://127.0.0.1:" + settings["--port"]);

@@ -35,13 +35,14 @@ namespace JalridorTabacoComSrv.Tests
         private static string InsertMovement(string db, string[] company, string evento, string recallCode = "")
         {
             string code = Guid.NewGuid().ToString().ToUpper();
+            DateTime dataSys = DateTime.Now; // the ERP writes the rows of one Code with one DataSys
             foreach (string tipoUI in new[] { "U", "A" })
             {
                 StandIns.Execute(db, "Insert Into Tbc_Movimentos (Estado, Evento, Code, DataSys, EO_ID, F_ID, Tipo, Numero, Ano, TipoUI, EAN, NumSerie, " +
                     "Palete, TipoDesactivacao, TipoDesactivacaoOutro, ProcVend_Estado, ProcVend_Evento2, Order_Number, Order_Date, ProductReturn, " +
-                    "DocCorrecao, Recall_CODE, Recall_Motivo, Recall_MotivoOutro) Values ('P', @p0, @p1, GETDATE(), @p2, @p3, 'FT', 1, 2026, @p4, " +
+                    "DocCorrecao, Recall_CODE, Recall_Motivo, Recall_MotivoOutro) Values ('P', @p0, @p1, @p7, @p2, @p3, 'FT', 1, 2026, @p4, " +
                     "'5601234567890', @p5, '', 3, '', '', '', 'ENC-1', '2026-11-30', 0, 0, @p6, '1', '')",
-                    evento, code, company[0], company[1], tipoUI, tipoUI + code.Substring(0, 8), recallCode);
+                    evento, code, company[0], company[1], tipoUI, tipoUI + code.Substring(0, 8), recallCode, dataSys);
             }
             return code;
         }
@@ -111,15 +112,31 @@ namespace JalridorTabacoComSrv.Tests
         {
             string db = mStandIns.NewConfiguredCompany();
             string[] company = StandIns.RegisterCompany(db);
+            DateTime dataSys = DateTime.Now;
             foreach (string tipoUI in new[] { "U", "A" })
             {
                 StandIns.Execute(db, "Insert Into Tbc_Composicao (Estado, Evento, Code, DataSys, EO_ID, F_ID, Codigo, TipoUI, UI, Observa) " +
-                    "Values ('P', 'EPA', 'EPA-1', GETDATE(), @p0, @p1, 'AGG-1', @p2, @p3, '')", company[0], company[1], tipoUI, tipoUI + "-1");
+                    "Values ('P', 'EPA', 'EPA-1', @p4, @p0, @p1, 'AGG-1', @p2, @p3, '')", company[0], company[1], tipoUI, tipoUI + "-1", dataSys);
             }
 
             StandIns.RunUntil(StandIns.NewEmpresa(db), db, "Tbc_Composicao Where Estado='R'");
 
             Assert.Equal(2, StandIns.Scalar(db, "Select Count(*) From Tbc_Composicao Where Status='202' and Code<>'EPA-1'"));
+        }
+
+        [Fact]
+        public void FollowUpEvent_OfAResolvedMovementIsSent_ButNotAfterAFailedDispatch()
+        {
+            string db = mStandIns.NewConfiguredCompany();
+            string edp = InsertMovement(db, Company(db), "EDP");
+            StandIns.Execute(db, "Update Tbc_Movimentos Set ProcVend_Estado='P', ProcVend_Evento2='EIV' Where Code=@p0", edp);
+            StandIns.Execute(db, "Insert Into Tbc_Movimentos (Estado, Evento, Code, Status, DataSys, Tipo, Numero, Ano, ProcVend_Estado, ProcVend_Evento2) " +
+                "Values ('R', 'EDP', 'EDP-400', '400', GETDATE(), 'FT', 1, 2026, 'P', 'ERP')");
+
+            StandIns.RunUntil(StandIns.NewEmpresa(db), db, "Tbc_Movimentos Where Evento='EIV' and Estado='R' and Status='202'", 2);
+
+            Assert.Equal(2, StandIns.Scalar(db, "Select Count(*) From Tbc_Movimentos Where Evento='EIV' and Status='202'"));
+            Assert.Equal(0, StandIns.Scalar(db, "Select Count(*) From Tbc_Movimentos Where Evento='ERP'"));
         }
     }
 }

@@ -3,8 +3,16 @@ using Xunit;
 
 namespace JalridorTabacoComSrv.Tests
 {
+    [Collection("StandIns")]
     public class PublicCallsTests
     {
+        private readonly StandIns mStandIns;
+
+        public PublicCallsTests(StandIns standIns)
+        {
+            mStandIns = standIns;
+        }
+
         private static Empresa NovaEmpresa()
         {
             return new Empresa("127.0.0.1", "TabacoTeste", "tabaco", "tabaco", false, "2019-05-20");
@@ -35,6 +43,22 @@ namespace JalridorTabacoComSrv.Tests
             Empresa empresa = NovaEmpresa();
             Assert.Equal("Lista dos Uis Vazia", empresa.TEST_Transloading("", " "));
             Assert.Equal("Lista dos UIS vazia", empresa.TEST_ReportUis("  "));
+        }
+
+        [Fact]
+        public void TestCalls_SendAnEtlAndAnIraThatTheRouterAccepts()
+        {
+            // 999999990 is one of the test companies, which send the test EO_ID and F_ID
+            string db = mStandIns.NewConfiguredCompany(StandIns.IncmSecret, "999999990");
+            Empresa empresa = StandIns.NewEmpresa(db);
+            empresa.RefreshConfig(false);
+
+            Assert.Equal("", empresa.TEST_Transloading("UPUI0001\r\nUPUI0002", "AUI0001"));
+            Assert.Equal("", empresa.TEST_ReportUis("AUI0001\r\nAUI0002"));
+
+            for (int i = 0; i < 50 && !mStandIns.ServicesOutput.Contains("router/ IRA 202"); i++) System.Threading.Thread.Sleep(100);
+            Assert.Contains("router/ ETL 202", mStandIns.ServicesOutput);
+            Assert.Contains("router/ IRA 202", mStandIns.ServicesOutput);
         }
     }
 }

@@ -31,11 +31,12 @@ namespace JalridorTabacoComSrv.Tests
         public static readonly string Root = FindRoot();
         private readonly Process mSqlServer;
         private readonly Process mServices;
+        private readonly StringBuilder mServicesOutput = new StringBuilder();
 
         public StandIns()
         {
-            mSqlServer = Start("SqlServerStandIn", "--port 14330", 14330);
-            mServices = Start("IncmRouterStandIn", "--port 18081 --ui-credit 100", 18081);
+            mSqlServer = Start("SqlServerStandIn", "--port 14330", 14330, new StringBuilder());
+            mServices = Start("IncmRouterStandIn", "--port 18081 --ui-credit 100", 18081, mServicesOutput);
         }
 
         private static string FindRoot()
@@ -45,14 +46,12 @@ namespace JalridorTabacoComSrv.Tests
             return dir;
         }
 
-        private static Process Start(string name, string args, int port)
+        private static Process Start(string name, string args, int port, StringBuilder output)
         {
             string configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')).Parent.Name;
             string dll = Path.Combine(Root, "stubs", name, "bin", configuration, "net10.0", name + ".dll");
             Process p = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" {1}", dll, args)) { UseShellExecute = false, RedirectStandardOutput = true });
-            // what the stand-in writes goes to a log of its own in the temporary folder
-            StreamWriter log = new StreamWriter(Path.Combine(Path.GetTempPath(), name + ".log")) { AutoFlush = true };
-            p.OutputDataReceived += (sender, e) => { lock (log) log.WriteLine(e.Data); };
+            p.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
             p.BeginOutputReadLine();
             for (int i = 0; i < 100; i++)
             {
@@ -66,6 +65,12 @@ namespace JalridorTabacoComSrv.Tests
                 }
             }
             throw new InvalidOperationException(name + " did not start");
+        }
+
+        // What the INCM and router stand-in wrote: a line for each request with its answer's status
+        public string ServicesOutput
+        {
+            get { lock (mServicesOutput) return mServicesOutput.ToString(); }
         }
 
         public static string ConnectionString(string database)
@@ -109,18 +114,23 @@ namespace JalridorTabacoComSrv.Tests
             }
         }
 
-        // Starts the service's timer and waits until the condition holds
-        public static void RunUntil(Empresa empresa, string database, string condition)
+        // Starts the service's timer and waits until that many rows meet the condition
+        public static void RunUntil(Empresa empresa, string database, string condition, int rows = 1)
         {
             empresa.RefreshConfig();
             try
             {
-                for (int i = 0; i < 100 && Count(database, condition) == 0; i++) Thread.Sleep(200);
+                WaitFor(database, condition, rows);
             }
             finally
             {
                 empresa.StopProcesses();
             }
+        }
+
+        public static void WaitFor(string database, string condition, int rows = 1)
+        {
+            for (int i = 0; i < 100 && Count(database, condition) < rows; i++) Thread.Sleep(200);
         }
 
         // One of the timer's ProcessaRegisto_* calls, on a connection of its own
