@@ -54,7 +54,11 @@ public sealed class TdsSession
                 Send(w);
             }
         }
-        catch (Exception e) when (e is IOException or SocketException or EndOfStreamException) { }
+        catch (Exception e)
+        {
+            // a session that fails ends its connection, not the stand-in
+            if (e is not (IOException or SocketException or EndOfStreamException)) Console.WriteLine("session ended: " + e.Message);
+        }
         finally
         {
             pg?.Dispose();
@@ -283,7 +287,6 @@ public sealed class TdsSession
     private void RunStatement(Statement st, Dictionary<string, object> parameters, TokenWriter w, byte doneToken, ushort more)
     {
         using var cmd = new NpgsqlCommand(st.Text, pg);
-        if (Environment.GetEnvironmentVariable("TDS_TRACE") != null) Console.WriteLine($"[{database}] {st.Text}");
         foreach (string name in st.Parameters)
         {
             if (parameters == null || !parameters.TryGetValue(name, out object value))
@@ -326,7 +329,7 @@ public sealed class TdsSession
         var parameters = values.Skip(2).ToDictionary(v => v.Name, v => v.Value);
         RunBatch((string)values[0].Value, parameters, w, true);
         w.ReturnStatus(0);
-        w.Done(0xFE, 0, 0xE0, 0);
+        w.Done(0xFE, 0, 0, 0);
     }
 
     private void RunTransactionRequest(BinaryReader r, TokenWriter w)

@@ -90,6 +90,7 @@ public sealed class TokenWriter
     {
         int n = rd.FieldCount;
         var kinds = new char[n];
+        var sizes = new byte[n];
         w.Write((byte)0x81);
         w.Write((ushort)n);
         for (int i = 0; i < n; i++)
@@ -100,7 +101,8 @@ public sealed class TokenWriter
             if (t == typeof(short) || t == typeof(int) || t == typeof(long))
             {
                 kinds[i] = 'i';
-                w.Write((byte)0x26); w.Write((byte)(t == typeof(short) ? 2 : t == typeof(int) ? 4 : 8));
+                sizes[i] = (byte)(t == typeof(short) ? 2 : t == typeof(int) ? 4 : 8);
+                w.Write((byte)0x26); w.Write(sizes[i]);
             }
             else if (t == typeof(decimal) || t == typeof(double) || t == typeof(float))
             {
@@ -138,10 +140,9 @@ public sealed class TokenWriter
                 switch (kinds[i])
                 {
                     case 'i':
-                        byte size = (byte)(rd.GetFieldType(i) == typeof(short) ? 2 : rd.GetFieldType(i) == typeof(int) ? 4 : 8);
                         if (isNull) { w.Write((byte)0); break; }
-                        w.Write(size);
-                        if (size == 2) w.Write(Convert.ToInt16(v)); else if (size == 4) w.Write(Convert.ToInt32(v)); else w.Write(Convert.ToInt64(v));
+                        w.Write(sizes[i]);
+                        if (sizes[i] == 2) w.Write(Convert.ToInt16(v)); else if (sizes[i] == 4) w.Write(Convert.ToInt32(v)); else w.Write(Convert.ToInt64(v));
                         break;
                     case 'f':
                         if (isNull) { w.Write((byte)0); break; }

@@ -110,5 +110,37 @@ namespace JalridorTabacoComSrv.Tests
             Assert.Equal("400", StandIns.Scalar(db, "Select Status From Tbc_RegistosEO Where NumRegisto=@p0", ceo));
             Assert.Equal("EO_ID_UNKNOWN", StandIns.Scalar(db, "Select Error_Code From Tbc_ErrorLog, Tbc_RegistosEO Where Tbc_ErrorLog.Code=Tbc_RegistosEO.Code and NumRegisto=@p0", ceo));
         }
+
+        [Fact]
+        public void FixedToken_FromTbcConfigIsUsedWithoutAskingForOne()
+        {
+            string db = mStandIns.NewConfiguredCompany("not-the-secret");
+            StandIns.Execute(db, "Update Tbc_Config Set INCMToken=@p0", StandIns.IncmFixedToken);
+            int row = StandIns.InsertReo(db, "", "501000003");
+            Empresa empresa = StandIns.NewEmpresa(db, false, StandIns.V1);
+
+            StandIns.Processa(empresa, db, conn => empresa.ProcessaRegisto_RegistosEO(conn, row));
+
+            Assert.Equal("202", StandIns.Scalar(db, "Select Status From Tbc_RegistosEO"));
+        }
+
+        [Fact]
+        public void ExpiredToken_IsRenewedAndTheRequestRepeated()
+        {
+            string db = mStandIns.NewConfiguredCompany();
+            int first = StandIns.InsertReo(db, "", "501000004"), second = StandIns.InsertReo(db, "", "501000005");
+            Empresa empresa = StandIns.NewEmpresa(db, false, StandIns.V1);
+            empresa.RefreshConfig(false);
+
+            using (var conn = new System.Data.SqlClient.SqlConnection(StandIns.ConnectionString(db)))
+            {
+                conn.Open();
+                empresa.ProcessaRegisto_RegistosEO(conn, first);
+                System.Threading.Thread.Sleep(2500); // the stand-in's tokens last 2 s
+                empresa.ProcessaRegisto_RegistosEO(conn, second);
+            }
+
+            Assert.Equal(2, StandIns.Scalar(db, "Select Count(*) From Tbc_RegistosEO Where Status='202'"));
+        }
     }
 }

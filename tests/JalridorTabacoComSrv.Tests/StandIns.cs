@@ -27,6 +27,7 @@ namespace JalridorTabacoComSrv.Tests
         public const string IncmSecret = "incm-secret";
         public const string RouterClient = "router";
         public const string RouterSecret = "router-secret";
+        public const string IncmFixedToken = "INCM-FIXED-TOKEN";
 
         public static readonly string Root = FindRoot();
         private readonly Process mSqlServer;
@@ -36,7 +37,7 @@ namespace JalridorTabacoComSrv.Tests
         public StandIns()
         {
             mSqlServer = Start("SqlServerStandIn", "--port 14330", 14330, new StringBuilder());
-            mServices = Start("IncmRouterStandIn", "--port 18081 --ui-credit 100", 18081, mServicesOutput);
+            mServices = Start("IncmRouterStandIn", "--port 18081 --ui-credit 100 --token-lifetime 2 --incm-token " + IncmFixedToken, 18081, mServicesOutput);
         }
 
         private static string FindRoot()
