@@ -5,17 +5,10 @@ namespace JalridorTabacoComSrv.Tests
     [Collection("StandIns")]
     public class ConfigTests
     {
-        private readonly StandIns mStandIns;
-
-        public ConfigTests(StandIns standIns)
-        {
-            mStandIns = standIns;
-        }
-
         [Fact]
         public void RefreshConfig_EnsuresTheStatusRowFor400()
         {
-            string db = mStandIns.NewCompany();
+            string db = StandIns.NewCompany();
             StandIns.Execute(db, "Delete From Tbc_Status Where Codigo='400'");
             StandIns.NewEmpresa(db).RefreshConfig(false);
             Assert.Equal(0, StandIns.Scalar(db, "Select Sucesso From Tbc_Status Where Codigo='400'"));

@@ -7,17 +7,10 @@ namespace JalridorTabacoComSrv.Tests
     [Collection("StandIns")]
     public class EconomicOperatorTests
     {
-        private readonly StandIns mStandIns;
-
-        public EconomicOperatorTests(StandIns standIns)
-        {
-            mStandIns = standIns;
-        }
-
         [Fact]
         public void Reo_IsRegisteredWithATokenFromTheStoredSecret()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             StandIns.InsertReo(db, "", "501000001");
             string code = (string)StandIns.Scalar(db, "Select Code From Tbc_RegistosEO");
 
@@ -29,7 +22,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void Reo_WithAWrongSecretGetsNoTokenAndEndsWith401()
         {
-            string db = mStandIns.NewConfiguredCompany("not-the-secret");
+            string db = StandIns.NewConfiguredCompany("not-the-secret");
             StandIns.InsertReo(db, "", "501000002");
 
             StandIns.RunUntil(StandIns.NewEmpresa(db, false, StandIns.V1), db, "Tbc_RegistosEO Where Estado='R'");
@@ -40,7 +33,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void IeoForAReoInStateE_StoresTheIssuedIds()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
 
             string eoId = StandIns.RegisterOperator(db, "");
 
@@ -51,7 +44,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void Ieo_FindsTheOperatorByItsTaxNumber()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             string eoId = StandIns.RegisterOperator(db, "C001");
             StandIns.Execute(db, "Insert Into Tbc_RegistosEO (Estado, Evento, Code, EO_Cliente, TAX_N) " +
                 "Select 'P', 'IEO', NEWID(), 'C002', TAX_N From Tbc_RegistosEO Where EO_ID=@p0", eoId);
@@ -75,7 +68,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void Ceo_GoesAsV1BeforeDataMudaV2AndAsV2After_AndIsLogged()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             string eoId = StandIns.RegisterOperator(db, "C001");
             Empresa v1 = StandIns.NewEmpresa(db, true, StandIns.V1), v2 = StandIns.NewEmpresa(db, true);
 
@@ -96,7 +89,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void Deo_DeregistersTheOperator_AndLaterErrorsAreFiled()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             string eoId = StandIns.RegisterOperator(db, "C001");
             StandIns.Execute(db, "Insert Into Tbc_RegistosEO (Estado, Evento, Code, EO_Cliente, EO_ID, EO_Code, Reg_3RD) Values ('P', 'DEO', NEWID(), 'C001', @p0, '1', 0)", eoId);
             int deo = StandIns.LastRow(db, "Tbc_RegistosEO");
@@ -114,7 +107,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void FixedToken_FromTbcConfigIsUsedWithoutAskingForOne()
         {
-            string db = mStandIns.NewConfiguredCompany("not-the-secret");
+            string db = StandIns.NewConfiguredCompany("not-the-secret");
             StandIns.Execute(db, "Update Tbc_Config Set INCMToken=@p0", StandIns.IncmFixedToken);
             int row = StandIns.InsertReo(db, "", "501000003");
             Empresa empresa = StandIns.NewEmpresa(db, false, StandIns.V1);
@@ -127,7 +120,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void ExpiredToken_IsRenewedAndTheRequestRepeated()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             int first = StandIns.InsertReo(db, "", "501000004"), second = StandIns.InsertReo(db, "", "501000005");
             Empresa empresa = StandIns.NewEmpresa(db, false, StandIns.V1);
             empresa.RefreshConfig(false);

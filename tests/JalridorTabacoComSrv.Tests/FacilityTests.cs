@@ -6,13 +6,6 @@ namespace JalridorTabacoComSrv.Tests
     [Collection("StandIns")]
     public class FacilityTests
     {
-        private readonly StandIns mStandIns;
-
-        public FacilityTests(StandIns standIns)
-        {
-            mStandIns = standIns;
-        }
-
         private static void Process(string db, Empresa empresa, int row)
         {
             StandIns.Processa(empresa, db, conn => empresa.ProcessaRegisto_RegistosInst(conn, row));
@@ -26,7 +19,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void Rfa_StoresTheIssuedFacilityId_InV1AndV2()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             StandIns.RegisterOperator(db, "C001");
             int v1 = StandIns.InsertFacility(db, "C001", "RFA", ""), v2 = StandIns.InsertFacility(db, "C001", "RFA", "");
 
@@ -40,7 +33,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void CfaAndDfa_KeepTheFacilityId_InV1AndV2()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             StandIns.RegisterOperator(db, "C001");
             int rfa = StandIns.InsertFacility(db, "C001", "RFA", "");
             Empresa v1 = StandIns.NewEmpresa(db, false, StandIns.V1), v2 = StandIns.NewEmpresa(db);
@@ -60,7 +53,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void RequestAgainRule_ARepeatedCodeIsDoneAnUnauthorisedRequestGoesAgain()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             StandIns.RegisterOperator(db, "C001");
             Empresa empresa = StandIns.NewEmpresa(db, false, StandIns.V1);
             int rfa = StandIns.InsertFacility(db, "C001", "RFA", "");
@@ -78,7 +71,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void Tne_UpdatesTheListedFacilitiesAndInsertsTheMissingOnes()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             string eoId = StandIns.RegisterOperator(db, "C001");
             Empresa empresa = StandIns.NewEmpresa(db, false, StandIns.V1);
             int kept = StandIns.InsertFacility(db, "C001", "RFA", ""), missing = StandIns.InsertFacility(db, "C001", "RFA", "");

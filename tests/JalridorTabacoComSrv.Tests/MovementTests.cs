@@ -8,13 +8,6 @@ namespace JalridorTabacoComSrv.Tests
     public class MovementTests
     {
         private const string V2 = "2019-05-20";
-        private readonly StandIns mStandIns;
-
-        public MovementTests(StandIns standIns)
-        {
-            mStandIns = standIns;
-        }
-
         // The company, and the invoice FT 1/2026 with its transport, that the movements refer to
         private static string[] Company(string db)
         {
@@ -71,7 +64,7 @@ namespace JalridorTabacoComSrv.Tests
         [InlineData("EPO", StandIns.V1)]
         public void Event_GoesToTheRouter_WhichAnswersTheCodeThatIsStored(string evento, string dataMuda_v2)
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             string code = InsertMovement(db, Company(db), evento);
 
             Process(db, code, dataMuda_v2);
@@ -85,7 +78,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void Ida_SendsTheUIsOfItsLevel_WhateverTheReason()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             string code = InsertMovement(db, Company(db), "IDA");
 
             Process(db, code);
@@ -96,7 +89,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void Rcl_RecallsAMessageTheRouterAccepted()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             string[] company = Company(db);
             string edp = InsertMovement(db, company, "EDP");
             Process(db, edp);
@@ -110,7 +103,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void Epa_SendsTheAggregationOfOneCode()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             string[] company = StandIns.RegisterCompany(db);
             DateTime dataSys = DateTime.Now;
             foreach (string tipoUI in new[] { "U", "A" })
@@ -127,7 +120,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void FollowUpEvent_OfAResolvedMovementIsSent_ButNotAfterAFailedDispatch()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             string edp = InsertMovement(db, Company(db), "EDP");
             StandIns.Execute(db, "Update Tbc_Movimentos Set ProcVend_Estado='P', ProcVend_Evento2='EIV' Where Code=@p0", edp);
             StandIns.Execute(db, "Insert Into Tbc_Movimentos (Estado, Evento, Code, Status, DataSys, Tipo, Numero, Ano, ProcVend_Estado, ProcVend_Evento2) " +

@@ -5,17 +5,10 @@ namespace JalridorTabacoComSrv.Tests
     [Collection("StandIns")]
     public class PaymentTests
     {
-        private readonly StandIns mStandIns;
-
-        public PaymentTests(StandIns standIns)
-        {
-            mStandIns = standIns;
-        }
-
         // A receipt RC 1/2026 paying the invoice FT 1/2026, and the cash invoice FS 2/2026, both with movements
-        private string CompanyWithPayments()
+        private static string CompanyWithPayments()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             string[] company = StandIns.RegisterCompany(db);
             StandIns.Execute(db, "Insert Into TabTipoMov (Codigo, Modulo, Recibo, AfectaCli) Values ('RC', 'CL', 1, ''), ('FT', 'FC', 0, 'S+'), ('FS', 'FC', 0, 'NA')");
             StandIns.Execute(db, "Insert Into PagaComo (Codigo, ClassificaSaft) Values ('TB', 'TB'), ('NU', 'NU')");

@@ -6,13 +6,6 @@ namespace JalridorTabacoComSrv.Tests
     [Collection("StandIns")]
     public class PublicCallsTests
     {
-        private readonly StandIns mStandIns;
-
-        public PublicCallsTests(StandIns standIns)
-        {
-            mStandIns = standIns;
-        }
-
         private static Empresa NovaEmpresa()
         {
             return new Empresa("127.0.0.1", "TabacoTeste", "tabaco", "tabaco", false, "2019-05-20");
@@ -49,16 +42,16 @@ namespace JalridorTabacoComSrv.Tests
         public void TestCalls_SendAnEtlAndAnIraThatTheRouterAccepts()
         {
             // 999999990 is one of the test companies, which send the test EO_ID and F_ID
-            string db = mStandIns.NewConfiguredCompany(StandIns.IncmSecret, "999999990");
+            string db = StandIns.NewConfiguredCompany(StandIns.IncmSecret, "999999990");
             Empresa empresa = StandIns.NewEmpresa(db);
             empresa.RefreshConfig(false);
 
             Assert.Equal("", empresa.TEST_Transloading("UPUI0001\r\nUPUI0002", "AUI0001"));
             Assert.Equal("", empresa.TEST_ReportUis("AUI0001\r\nAUI0002"));
 
-            for (int i = 0; i < 50 && !mStandIns.ServicesOutput.Contains("router/ IRA 202"); i++) System.Threading.Thread.Sleep(100);
-            Assert.Contains("router/ ETL 202", mStandIns.ServicesOutput);
-            Assert.Contains("router/ IRA 202", mStandIns.ServicesOutput);
+            for (int i = 0; i < 50 && !StandIns.ServicesOutput.Contains("router/ IRA 202"); i++) System.Threading.Thread.Sleep(100);
+            Assert.Contains("router/ ETL 202", StandIns.ServicesOutput);
+            Assert.Contains("router/ IRA 202", StandIns.ServicesOutput);
         }
     }
 }

@@ -9,13 +9,6 @@ namespace JalridorTabacoComSrv.Tests
     [Collection("StandIns")]
     public class ServiceTests
     {
-        private readonly StandIns mStandIns;
-
-        public ServiceTests(StandIns standIns)
-        {
-            mStandIns = standIns;
-        }
-
         // The service under mono-service (in the foreground), with its own config and event log folder
         private static Process StartService(string dir, string database, string password)
         {
@@ -39,7 +32,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void Service_UnderMonoService_AnswersAPendingRowAndStopsOnSigterm()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             StandIns.InsertReo(db, "", "502000001");
 
             Process service = StartService(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), db, StandIns.Password);
@@ -65,7 +58,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void Pause_NothingIsSentWhileTheStopTableHoldsTheCompany()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             StandIns.InsertReo(db, "", "502000002");
             StandIns.Execute("master", "Create Table ##TabacoServiceStop (NumRegisto int identity(1,1), Empresa varchar(4))");
             try

@@ -32,7 +32,7 @@ namespace JalridorTabacoComSrv.Tests
         public static readonly string Root = FindRoot();
         private readonly Process mSqlServer;
         private readonly Process mServices;
-        private readonly StringBuilder mServicesOutput = new StringBuilder();
+        private static readonly StringBuilder mServicesOutput = new StringBuilder();
 
         public StandIns()
         {
@@ -69,7 +69,7 @@ namespace JalridorTabacoComSrv.Tests
         }
 
         // What the INCM and router stand-in wrote: a line for each request with its answer's status
-        public string ServicesOutput
+        public static string ServicesOutput
         {
             get { lock (mServicesOutput) return mServicesOutput.ToString(); }
         }
@@ -80,7 +80,7 @@ namespace JalridorTabacoComSrv.Tests
         }
 
         // A new company database from db/schema.sql
-        public string NewCompany()
+        public static string NewCompany()
         {
             string db = "TabacoTeste" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Execute("master", "Create Database " + db);
@@ -91,7 +91,7 @@ namespace JalridorTabacoComSrv.Tests
 
         // A company whose Tbc_Config points at the INCM and router stand-in, with its secrets
         // stored encrypted as CSSL.Decrypt reads them
-        public string NewConfiguredCompany(string incmSecret = IncmSecret, string contribuinte = "500000000")
+        public static string NewConfiguredCompany(string incmSecret = IncmSecret, string contribuinte = "500000000")
         {
             string db = NewCompany();
             Execute(db, "Insert Into ParamGeral (ContribuinteEmpresa) Values (@p0)", contribuinte);

@@ -6,13 +6,6 @@ namespace JalridorTabacoComSrv.Tests
     [Collection("StandIns")]
     public class UiRequestTests
     {
-        private readonly StandIns mStandIns;
-
-        public UiRequestTests(StandIns standIns)
-        {
-            mStandIns = standIns;
-        }
-
         private static int InsertRequest(string db, string[] company, string evento, int quantity, string recallCode = "")
         {
             StandIns.Execute(db, "Insert Into Tbc_PedidosComposicao (Estado, Evento, Code, DataSys, EO_ID, F_ID, NumCodigos, EAN, Motivo, MotivoOutro, Recall_CODE, RUI_CODE) " +
@@ -34,7 +27,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void Isa_WaitsForItsCodes_AndRuiStoresThem()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             int row = InsertRequest(db, StandIns.RegisterCompany(db), "ISA", 3);
 
             Process(db, row);
@@ -49,7 +42,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void Rui_WhilePaymentIsPending_KeepsTheRequestWaiting()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             int row = InsertRequest(db, StandIns.RegisterCompany(db), "ISA", 5000);
 
             Process(db, row);
@@ -62,7 +55,7 @@ namespace JalridorTabacoComSrv.Tests
         [Fact]
         public void Rcl_RecallsAnIssuedRequest_AndAnUnknownOneIsAnErrorFiled()
         {
-            string db = mStandIns.NewConfiguredCompany();
+            string db = StandIns.NewConfiguredCompany();
             string[] company = StandIns.RegisterCompany(db);
             int isa = InsertRequest(db, company, "ISA", 1);
             Process(db, isa);
