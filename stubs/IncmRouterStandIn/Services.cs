@@ -68,7 +68,8 @@ public sealed class Incm(int uiCredit)
         {
             string code = Answer.Text(m, "Code");
             string operation = path.Replace("id-issuer/services/", "");
-            if (!Retrievals.Contains(operation.Split('/').Last()))
+            bool retrieval = Retrievals.Contains(operation.Split('/').Last());
+            if (!retrieval)
             {
                 if (code.Length == 0) return Answer.Error(code, "CODE_MISSING", "Code is mandatory");
                 if (codes.Contains(code)) return Answer.Error("CODE_NOT_UNIQUE", "CODE_NOT_UNIQUE", "Code " + code + " was already used", 403);
@@ -89,7 +90,7 @@ public sealed class Incm(int uiCredit)
                 "unique-identifier/ui-recall" => Recall(code, m),
                 _ => Results.NotFound(),
             };
-            if (result is IStatusCodeHttpResult { StatusCode: 202 } && !Retrievals.Contains(operation.Split('/').Last())) codes.Add(code);
+            if (result is IStatusCodeHttpResult { StatusCode: 202 } && !retrieval) codes.Add(code);
             return result;
         }
     }
