@@ -60,17 +60,17 @@ namespace CalvaFen
             req.Accept = "*/*";
             req.KeepAlive = true;
 
-            using (Stream os = req.GetRequestStream())
-            {
-                
-                StreamWriter writer = new StreamWriter(os);
-                writer.Write("grant_type=client_credentials");
-                writer.Close();
-            }
             WebResponse resp = null;
             string enc_json = "";
             try
             {
+                using (Stream os = req.GetRequestStream())
+                {
+                
+                    StreamWriter writer = new StreamWriter(os);
+                    writer.Write("grant_type=client_credentials");
+                    writer.Close();
+                }
                 resp = req.GetResponse();
                 Stream respStream = resp.GetResponseStream();
                 StreamReader sr = new StreamReader(respStream, Encoding.UTF8);
@@ -96,7 +96,7 @@ namespace CalvaFen
                 {
                     WebResponse errorResponse = ex.Response;
                     Stream respStream = errorResponse.GetResponseStream();
-                    StreamReader sr = new StreamReader(respStream, Encoding.ASCII);
+                    StreamReader sr = new StreamReader(respStream, Encoding.UTF8);
                     String enc_jsonError = sr.ReadToEnd();
                     respStream.Close();
                     enc_jsonError = StatUtils.ReplaceUnicodeChars(enc_jsonError);
@@ -184,7 +184,7 @@ namespace CalvaFen
                 {
                     WebResponse errorResponse = ex.Response;
                     Stream respStream = errorResponse.GetResponseStream();
-                    StreamReader sr = new StreamReader(respStream, Encoding.ASCII);
+                    StreamReader sr = new StreamReader(respStream, Encoding.UTF8);
                     String enc_jsonError = sr.ReadToEnd();
                     respStream.Close();
                     enc_jsonError = StatUtils.ReplaceUnicodeChars(enc_jsonError);
@@ -304,7 +304,7 @@ namespace CalvaFen
             {
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(serviceEndPoint);
                 req.Method = "POST";
-                req.Expect = "application/json";
+                req.Accept = "application/json";
                 req.ContentType = "application/json";
                 req.UserAgent = "Jalridor";
                 req.Headers.Add("Authorization", String.Format("Bearer {0}", mToken));
@@ -327,17 +327,20 @@ namespace CalvaFen
                 }
 
 
-                using (Stream os = req.GetRequestStream())
                 {
                     MemoryStream mStream = new MemoryStream();
 
-                    DataContractJsonSerializer ser = new DataContractJsonSerializer(json_Data.GetType());
-                    ser.WriteObject(os, json_Data);
+                    // envia o texto verificado, o mesmo do hash e do log
+                    byte[] body = Encoding.UTF8.GetBytes(enc_json_Data);
                 
                     
                     HttpWebResponse resp = null;
                     try
                     {
+                        using (Stream os = req.GetRequestStream())
+                        {
+                            os.Write(body, 0, body.Length);
+                        }
                         resp = (HttpWebResponse)req.GetResponse();
                         Stream respStream = resp.GetResponseStream();
                         StreamReader sr = new StreamReader(respStream, Encoding.UTF8);
@@ -383,13 +386,13 @@ namespace CalvaFen
                         {
                         }
                     }
-                    catch (WebException ex)
+                    catch (WebException ex) when (ex.Response != null)
                     {
                         if (ex.Response != null)
                         {
                             HttpWebResponse errorResponse = (HttpWebResponse)ex.Response;
                             Stream respStream = errorResponse.GetResponseStream();
-                            StreamReader sr = new StreamReader(respStream, Encoding.ASCII);
+                            StreamReader sr = new StreamReader(respStream, Encoding.UTF8);
                             String enc_json_error = sr.ReadToEnd();
                             respStream.Close();
                             msg_request = enc_json_Data;
@@ -506,7 +509,7 @@ namespace CalvaFen
 
         private void SetServicePointManager()
         {
-            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls;
+            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
             try
             {
                 // Ignore any exceptions in here because .NET 4.0 doesn't have this SecurityProtocolType so it'll throw, but it'll then fall back to the defaults above which are what
@@ -518,7 +521,7 @@ namespace CalvaFen
             }
 
             // aceita apenas certificados ssl válidos
-            System.Net.ServicePointManager.ServerCertificateValidationCallback +=
+            System.Net.ServicePointManager.ServerCertificateValidationCallback =
              delegate( Object sender1, System.Security.Cryptography.X509Certificates.X509Certificate certificate, 
                       System.Security.Cryptography.X509Certificates.X509Chain chain, 
                       System.Net.Security.SslPolicyErrors sslPolicyErrors) 

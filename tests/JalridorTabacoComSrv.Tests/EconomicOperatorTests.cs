@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using CalvaFen;
 using Xunit;
 
@@ -134,6 +135,35 @@ namespace JalridorTabacoComSrv.Tests
             }
 
             Assert.Equal(2, StandIns.Scalar(db, "Select Count(*) From Tbc_RegistosEO Where Status='202'"));
+        }
+
+        [Fact]
+        public void Requests_LeaveSsl3OffAndOneCertificateCheck()
+        {
+            string db = StandIns.NewConfiguredCompany();
+            int first = StandIns.InsertReo(db, "", "501000006"), second = StandIns.InsertReo(db, "", "501000007");
+            Empresa empresa = StandIns.NewEmpresa(db, false, StandIns.V1);
+
+            StandIns.Processa(empresa, db, conn => empresa.ProcessaRegisto_RegistosEO(conn, first));
+            StandIns.Processa(empresa, db, conn => empresa.ProcessaRegisto_RegistosEO(conn, second));
+
+#pragma warning disable CS0618 // Ssl3 is obsolete, which is why it must stay off
+            Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
+#pragma warning restore CS0618
+            Assert.Single(ServicePointManager.ServerCertificateValidationCallback.GetInvocationList());
+        }
+
+        [Fact]
+        public void UnreachableServices_AreFiledAsAnErrorOfTheRow()
+        {
+            string db = StandIns.NewConfiguredCompany();
+            StandIns.Execute(db, "Update Tbc_Config Set INCMEnderecoServico='http://127.0.0.1:1/incm', INCMEnderecoAutentica='http://127.0.0.1:1/incm/auth'");
+            int row = StandIns.InsertReo(db, "", "501000008");
+            Empresa empresa = StandIns.NewEmpresa(db, false, StandIns.V1);
+
+            StandIns.Processa(empresa, db, conn => empresa.ProcessaRegisto_RegistosEO(conn, row));
+
+            Assert.Equal(1, StandIns.Scalar(db, "Select Count(*) From Tbc_ErrorLog, Tbc_RegistosEO Where Tbc_ErrorLog.Code=Tbc_RegistosEO.Code and NumRegisto=@p0 and Error_Descr<>''", row));
         }
     }
 }
