@@ -41,8 +41,9 @@ namespace CalvaFen
 			if (this.mIsBusy)
 			{
 				int count = 0;
-				while (count < 15)
+				while (count < 15 && this.mIsBusy)
 				{
+					Thread.Sleep(1000);
 					count++;
 				}
 			}
@@ -678,7 +679,8 @@ namespace CalvaFen
                 this.mCheckTasks.Change(1000, -1);
 				return;
 			}
-            
+            this.mIsBusy = true;
+
 			SqlConnection cMaster = new SqlConnection();
 			cMaster.ConnectionString = CalvaFenCommon.MainMod.ConnStrManual(this.mSqlServer, this.mSqlDB, this.mSqlLogin, this.mSqlPwd);
 
@@ -824,6 +826,7 @@ namespace CalvaFen
 				cTABACO.Dispose();
 			}
 
+            this.mIsBusy = false;
             this.mCheckTasks.Change(5000, -1);
 		}
 
@@ -1537,9 +1540,9 @@ namespace CalvaFen
                         transStarted = false;
                     }
                 }
-                catch 
+                catch (Exception ex)
                 {
-
+                    CalvaFenCommon.MainMod.WriteEventLog(ex, "JalridorTabacoComSrv", "ProcessaRegisto_RegistosEO", "Proc", System.Diagnostics.EventLogEntryType.Error);
                 }
             }
             catch (Exception ex)
@@ -1595,6 +1598,7 @@ namespace CalvaFen
 
             SqlTransaction trans = null;
             bool transStarted = false;
+            SqlDataReader rs = null;
 
             try
             {
@@ -1616,7 +1620,7 @@ namespace CalvaFen
                 rsCmd.Parameters.Add("@NumRegisto", System.Data.SqlDbType.Int).Value = numRegisto;
                 rsCmd.Connection = conn;
 
-                SqlDataReader rs = rsCmd.ExecuteReader();
+                rs = rsCmd.ExecuteReader();
 
                 if (rs.Read())
                 {
@@ -1856,6 +1860,14 @@ namespace CalvaFen
             }
             finally
             {
+                if (rs != null)
+                {
+                    if (!rs.IsClosed)
+                    {
+                        rs.Close();
+                    }
+                }
+
                 if (trans != null)
                 {
                     if (transStarted)
@@ -1914,7 +1926,7 @@ namespace CalvaFen
 
 					if (evento.Equals("ISA"))
                     {
-                        if (!estado.Equals("E") && rs["RUI_CODE"].ToString().Trim().Length == 0)
+                        if (!estado.Equals("E"))
                         {
                             lIsa.Code = rs["Code"].ToString();
                             lIsa.EO_ID = EO_ID;
@@ -2219,6 +2231,7 @@ namespace CalvaFen
 
             SqlTransaction trans = null;
             bool transStarted = false;
+            SqlDataReader rs = null;
             try
             {
                 SqlCommand cmd = new SqlCommand();
@@ -2321,7 +2334,7 @@ namespace CalvaFen
                 // Vai criar o obeto de acordo com o tipo de operação temos de acumular os Uis e id's na mesma variável
                 bool primeiraVolta = true;
 
-                SqlDataReader rs = cmd.ExecuteReader();
+                rs = cmd.ExecuteReader();
 
                 while (rs.Read())
                 {
@@ -2427,17 +2440,17 @@ namespace CalvaFen
 								{
 									lEdp.Transport_vehicle = "n/a";
 								}
-								lEdp.Transport_cont1 = MainMod.drint(rs["Transport_cont2"]);
+								lEdp.Transport_cont1 = rs["Transport_cont2"].ToString().Trim().Length > 0 ? 1 : 0;
 								lEdp.Transport_cont2 = rs["Transport_cont2"].ToString();
-								lEdp.Transport_s1 = MainMod.drint(rs["Transport_s2"]);
+								lEdp.Transport_s1 = rs["Transport_s2"].ToString().Trim().Length > 0 ? 1 : 0;
 								lEdp.Transport_s2 = rs["Transport_s2"].ToString();
 
-								lEdp.EMCS = MainMod.drint(rs["EMCS_ARC"]); // Optional. Flag indicating that the EMCS reference number (ARC) is known.
+								lEdp.EMCS = rs["EMCS_ARC"].ToString().Trim().Length > 0 ? 1 : 0; // Optional. Flag indicating that the EMCS reference number (ARC) is known.
 								lEdp.EMCS_ARC = rs["EMCS_ARC"].ToString();
 
-								lEdp.SAAD = MainMod.drint(rs["SAAD_number"]);
+								lEdp.SAAD = rs["SAAD_number"].ToString().Trim().Length > 0 ? 1 : 0;
 								lEdp.SAAD_number = rs["SAAD_number"].ToString();
-								lEdp.Exp_Declaration = MainMod.drint(rs["Exp_DeclarationNumber"]);
+								lEdp.Exp_Declaration = rs["Exp_DeclarationNumber"].ToString().Trim().Length > 0 ? 1 : 0;
 								lEdp.Exp_DeclarationNumber = rs["Exp_DeclarationNumber"].ToString();
 
 								lEdp.Dispatch_comment = rs["Comment"].ToString();
@@ -2479,17 +2492,17 @@ namespace CalvaFen
 								{
 									lEdp2.Transport_vehicle = "n/a";
 								}
-								lEdp2.Transport_cont1 = MainMod.drint(rs["Transport_cont2"]);
+								lEdp2.Transport_cont1 = rs["Transport_cont2"].ToString().Trim().Length > 0 ? 1 : 0;
 								lEdp2.Transport_cont2 = rs["Transport_cont2"].ToString();
-								lEdp2.Transport_s1 = MainMod.drint(rs["Transport_s2"]);
+								lEdp2.Transport_s1 = rs["Transport_s2"].ToString().Trim().Length > 0 ? 1 : 0;
 								lEdp2.Transport_s2 = rs["Transport_s2"].ToString();
 
-								lEdp2.EMCS = MainMod.drint(rs["EMCS_ARC"]); // Optional. Flag indicating that the EMCS reference number (ARC) is known.
+								lEdp2.EMCS = rs["EMCS_ARC"].ToString().Trim().Length > 0 ? 1 : 0; // Optional. Flag indicating that the EMCS reference number (ARC) is known.
 								lEdp2.EMCS_ARC = rs["EMCS_ARC"].ToString();
 
-								lEdp2.SAAD = MainMod.drint(rs["SAAD_number"]);
+								lEdp2.SAAD = rs["SAAD_number"].ToString().Trim().Length > 0 ? 1 : 0;
 								lEdp2.SAAD_number = rs["SAAD_number"].ToString();
-								lEdp2.Exp_Declaration = MainMod.drint(rs["Exp_DeclarationNumber"]);
+								lEdp2.Exp_Declaration = rs["Exp_DeclarationNumber"].ToString().Trim().Length > 0 ? 1 : 0;
 								lEdp2.Exp_DeclarationNumber = rs["Exp_DeclarationNumber"].ToString();
 
 								lEdp2.Dispatch_comment = rs["Comment"].ToString();
@@ -2548,7 +2561,7 @@ namespace CalvaFen
 								{
 									lEdx2.Transport_vehicle = "n/a";
 								}
-								lEdx2.Transport_cont1 = MainMod.drint(rs["Transport_cont2"]);
+								lEdx2.Transport_cont1 = rs["Transport_cont2"].ToString().Trim().Length > 0 ? 1 : 0;
 								lEdx2.Transport_cont2 = rs["Transport_cont2"].ToString();
 
 								lEdx2.S_Dispatch_comment = rs["Comment"].ToString();
@@ -3005,6 +3018,14 @@ namespace CalvaFen
             }
             finally
             {
+                if (rs != null)
+                {
+                    if (!rs.IsClosed)
+                    {
+                        rs.Close();
+                    }
+                }
+
                 if (trans != null)
                 {
                     if (transStarted)

@@ -181,15 +181,15 @@ namespace CalvaFen
         private string mEO_CountryReg = "";
         private string mEO_Email = "";
         private bool mVAT_R = false;
-        private string mVAT_N = "";
-        private string mTAX_N = "";
+        private string mVAT_N = null;
+        private string mTAX_N = null;
         private bool mEO_ExciseNumber1 = false;
-        private string mEO_ExciseNumber2 = "";
+        private string mEO_ExciseNumber2 = null;
         private bool mOtherEOID_R = false;
         private string[] mOtherEOID_N = new string[] { };
         private bool mReg_3RD = false;
-        private string mReg_EOID = "";
-        private string mEO_OtherID = "";
+        private string mReg_EOID = null;
+        private string mEO_OtherID = null;
         #endregion
     }
 

@@ -76,6 +76,38 @@ namespace JalridorTabacoComSrv.Tests
         }
 
         [Fact]
+        public void Edp_FlagsTheReferencesItCarries_AndIsHashedAsSent()
+        {
+            string db = StandIns.NewConfiguredCompany();
+            string code = InsertMovement(db, Company(db), "EDP");
+            StandIns.Execute(db, "Update Tbc_FechaDocs Set ContentorID='MSKU1234567', Observa='Entrega no armazém d’Aveiro'");
+            Empresa empresa = StandIns.NewEmpresa(db, true, StandIns.V1);
+
+            StandIns.Processa(empresa, db, conn => empresa.ProcessaRegisto_Movimentos(conn, code));
+
+            string routerCode = Answered(db, code);
+            Assert.NotNull(routerCode);
+            Assert.Contains("\"Transport_cont1\":1,", (string)StandIns.Scalar(db, "Select Request From Tbc_PedidosLog Where Code=@p0", routerCode));
+        }
+
+        [Fact]
+        public void RowsThatFailToRead_LeaveTheRestOfTheCycleToGo()
+        {
+            string db = StandIns.NewConfiguredCompany();
+            string[] company = Company(db);
+            StandIns.Execute(db, "Update Tbc_RegistosInst Set TipoRegisto='' Where NumRegisto=@p0", StandIns.InsertFacility(db, "", "XFA", ""));
+            StandIns.Execute(db, "Insert Into MovCliente (Tipo, Numero, Ano, Estado, Data, DataSys) Values ('FT', 2, 2026, 'N', '2026-12-02', GETDATE())");
+            StandIns.Execute(db, "Insert Into DadosTransporte (Tipo, Numero, Ano, Data_Inicio, Hora_Inicio) Values ('FT', 2, 2026, '02/12/2026', '10:30')");
+            string unreadable = InsertMovement(db, company, "EDP");
+            StandIns.Execute(db, "Update Tbc_Movimentos Set Numero=2 Where Code=@p0", unreadable);
+            string code = InsertMovement(db, company, "EDP");
+
+            StandIns.RunUntil(StandIns.NewEmpresa(db, false, StandIns.V1), db, "Tbc_Movimentos Where Estado='R' and Status='202'", 2);
+
+            Assert.NotNull(Answered(db, code));
+        }
+
+        [Fact]
         public void Ida_SendsTheUIsOfItsLevel_WhateverTheReason()
         {
             string db = StandIns.NewConfiguredCompany();

@@ -40,6 +40,19 @@ namespace JalridorTabacoComSrv.Tests
         }
 
         [Fact]
+        public void Isa_PendingWithARetrievalCodeAlreadyStored_IsSentAsIsa()
+        {
+            string db = StandIns.NewConfiguredCompany();
+            int row = InsertRequest(db, StandIns.RegisterCompany(db), "ISA", 2);
+            StandIns.Execute(db, "Update Tbc_PedidosComposicao Set RUI_CODE=NEWID() Where NumRegisto=@p0", row);
+
+            Process(db, row);
+            Process(db, row);
+
+            Assert.Equal(2, ((string)Field(db, "RET_Codigos", row)).Split(';').Length);
+        }
+
+        [Fact]
         public void Rui_WhilePaymentIsPending_KeepsTheRequestWaiting()
         {
             string db = StandIns.NewConfiguredCompany();

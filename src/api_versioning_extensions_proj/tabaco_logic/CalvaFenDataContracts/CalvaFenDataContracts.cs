@@ -1477,6 +1477,7 @@ namespace CalvaFen
 
 
 
+    [DataContractAttribute]
     public class CFA_RequestType_v2
     {
         private string mMessage_Type = "CFA";
