@@ -697,7 +697,7 @@ namespace CalvaFen
 
 				StringBuilder sbSql = new StringBuilder();
 
-				this.ProcesaRegistosPedidosInf(cMaster);
+				this.ProcessaRegisto_PedidosInf(cMaster);
 
 				// Pedidos EO
 				sbSql.AppendLine("Select distinct '01' as OrdemTab, Tbc_RegistosEO.Estado as Estado,  Convert(varchar (32), Tbc_RegistosEO.NumRegisto) as Chave, getDate() as DataSys, 0 as Prioridade ");
@@ -834,7 +834,7 @@ namespace CalvaFen
 
         #region Processa registos Abertos
 
-        private void ProcesaRegistosPedidosInf(SqlConnection conn)
+        private void ProcessaRegisto_PedidosInf(SqlConnection conn)
         {
             string EO_ID = "";
 
