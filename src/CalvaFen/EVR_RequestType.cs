@@ -50,23 +50,23 @@ namespace CalvaFen
       {
          get
          {
-            int x1 = 0;
+            int uiType = 0;
             if ((mupUIs != null) && (maUIs != null))
             {
-               if ((mupUIs.Count > 0) && (maUIs.Count > 0)) { x1 = 3; }
-               else if (mupUIs.Count > 0) { x1 = 1; }
-               else if (maUIs.Count > 0) { x1 = 2; }
-               return x1;
+               if ((mupUIs.Count > 0) && (maUIs.Count > 0)) { uiType = 3; }
+               else if (mupUIs.Count > 0) { uiType = 1; }
+               else if (maUIs.Count > 0) { uiType = 2; }
+               return uiType;
             }
             else if (mupUIs != null)
             {
-               if (mupUIs.Count > 0) { x1 = 1; }
+               if (mupUIs.Count > 0) { uiType = 1; }
             }
             else if (maUIs != null)
             {
-               if (maUIs.Count > 0) { x1 = 2; }
+               if (maUIs.Count > 0) { uiType = 2; }
             }
-            return x1;
+            return uiType;
          }
          set { }
       }
