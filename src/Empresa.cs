@@ -232,8 +232,8 @@ namespace CalvaFen
 
 				if (startTimer)
 				{
-					this.mCheckTasks = new System.Threading.Timer(new TimerCallback(TimerTask), null, -1, -1);
-					this.mCheckTasks.Change(0, -1);
+					this.mCheckTasks = new System.Threading.Timer(new TimerCallback(TimerTask), null, Timeout.Infinite, Timeout.Infinite);
+					this.mCheckTasks.Change(0, Timeout.Infinite);
 				}
 			}
 			catch(Exception ex)
@@ -665,7 +665,7 @@ namespace CalvaFen
 
 		public void TimerTask(object stateInfo)
 		{
-			mCheckTasks.Change(-1, -1);
+			mCheckTasks.Change(Timeout.Infinite, Timeout.Infinite);
 
             // Verifica o pedido de STOP no nível superior
 			if (this.mStop)
@@ -676,7 +676,7 @@ namespace CalvaFen
             // Verifica o pedido de STOP Num nivel inferior
 			if (this.CheckServiceStop())
 			{
-                this.mCheckTasks.Change(1000, -1);
+                this.mCheckTasks.Change(1000, Timeout.Infinite);
 				return;
 			}
             this.mIsBusy = true;
@@ -827,7 +827,7 @@ namespace CalvaFen
 			}
 
             this.mIsBusy = false;
-            this.mCheckTasks.Change(5000, -1);
+            this.mCheckTasks.Change(5000, Timeout.Infinite);
 		}
 
 
