@@ -327,169 +327,162 @@ namespace CalvaFen
                 }
 
 
-                {
-                    MemoryStream mStream = new MemoryStream();
-
-                    // envia o texto verificado, o mesmo do hash e do log
-                    byte[] body = Encoding.UTF8.GetBytes(enc_json_Data);
+                // envia o texto verificado, o mesmo do hash e do log
+                byte[] body = Encoding.UTF8.GetBytes(enc_json_Data);
+            
                 
-                    
-                    HttpWebResponse resp = null;
+                HttpWebResponse resp = null;
+                try
+                {
+                    using (Stream os = req.GetRequestStream())
+                    {
+                        os.Write(body, 0, body.Length);
+                    }
+                    resp = (HttpWebResponse)req.GetResponse();
+                    Stream respStream = resp.GetResponseStream();
+                    StreamReader sr = new StreamReader(respStream, Encoding.UTF8);
+                    enc_json = sr.ReadToEnd();
+                    sr.Dispose();
+                    respStream.Close();
+                    enc_json = enc_json.Replace("null", "\"\"");
+
+                    DataContractJsonSerializer mSer;
+                    if (returnType.Equals(typeof(TNE_ResponseType)))
+                    {
+                        mSer = new DataContractJsonSerializer(typeof(TNE_ResponseType));
+                    }
+                    else
+                    {
+                        mSer = new DataContractJsonSerializer(typeof(Service_Response));
+                    }
+                    MemoryStream mStreamResponse = new MemoryStream(Encoding.UTF8.GetBytes(enc_json));
+                    if (returnType.Equals(typeof(TNE_ResponseType)))
+                    {
+                        mTNEServiceResponse = (TNE_ResponseType)mSer.ReadObject(mStreamResponse);
+                        if (mTNEServiceResponse.Status.Trim().Equals(""))
+                        {
+                            mTNEServiceResponse.Status = ((int)resp.StatusCode).ToString();
+                        }
+                    }
+                    else
+                    {
+                        mServiceResponse = (Service_Response)mSer.ReadObject(mStreamResponse);
+                        if (mServiceResponse.Status.Trim().Equals(""))
+                        {
+                            mServiceResponse.Status = ((int)resp.StatusCode).ToString();
+                        }
+                    }
+                    msg_request = enc_json_Data;
+                    msg_response = enc_json;
                     try
                     {
-                        using (Stream os = req.GetRequestStream())
-                        {
-                            os.Write(body, 0, body.Length);
-                        }
-                        resp = (HttpWebResponse)req.GetResponse();
-                        Stream respStream = resp.GetResponseStream();
-                        StreamReader sr = new StreamReader(respStream, Encoding.UTF8);
-                        enc_json = sr.ReadToEnd();
-                        sr.Dispose();
-                        respStream.Close();
-                        enc_json = enc_json.Replace("null", "\"\"");
+                        mStreamRequest.Flush();
+                        mStreamRequest.Dispose();
+                    }
+                    catch
+                    {
+                    }
+                }
+                catch (WebException ex) when (ex.Response != null)
+                {
+                    HttpWebResponse errorResponse = (HttpWebResponse)ex.Response;
+                    Stream respStream = errorResponse.GetResponseStream();
+                    StreamReader sr = new StreamReader(respStream, Encoding.UTF8);
+                    String enc_json_error = sr.ReadToEnd();
+                    respStream.Close();
+                    msg_request = enc_json_Data;
+                    msg_response = enc_json_error;
 
-                        DataContractJsonSerializer mSer;
+                    try
+                    {
+                        Service_Response sSRes = new Service_Response();
+                        TNE_ResponseType mTNESSRes = new TNE_ResponseType();
+                        DataContractJsonSerializer errSer;
+                        MemoryStream mStreamResponse = new MemoryStream(Encoding.UTF8.GetBytes(enc_json_error));
                         if (returnType.Equals(typeof(TNE_ResponseType)))
                         {
-                            mSer = new DataContractJsonSerializer(typeof(TNE_ResponseType));
+                            errSer = new DataContractJsonSerializer(typeof(TNE_ResponseType));
+                            mTNESSRes = (TNE_ResponseType)errSer.ReadObject(mStreamResponse);
                         }
                         else
                         {
-                            mSer = new DataContractJsonSerializer(typeof(Service_Response));
+                            errSer = new DataContractJsonSerializer(typeof(Service_Response));
+                            sSRes = (Service_Response)errSer.ReadObject(mStreamResponse);
                         }
-                        MemoryStream mStreamResponse = new MemoryStream(Encoding.UTF8.GetBytes(enc_json));
-                        if (returnType.Equals(typeof(TNE_ResponseType)))
-                        {
-                            mTNEServiceResponse = (TNE_ResponseType)mSer.ReadObject(mStreamResponse);
-                            if (mTNEServiceResponse.Status.Trim().Equals(""))
-                            {
-                                mTNEServiceResponse.Status = ((int)resp.StatusCode).ToString();
-                            }
-                        }
-                        else
-                        {
-                            mServiceResponse = (Service_Response)mSer.ReadObject(mStreamResponse);
-                            if (mServiceResponse.Status.Trim().Equals(""))
-                            {
-                                mServiceResponse.Status = ((int)resp.StatusCode).ToString();
-                            }
-                        }
+
+
                         msg_request = enc_json_Data;
-                        msg_response = enc_json;
+                        msg_response = enc_json_error;
+
                         try
                         {
-                            mStreamRequest.Flush();
-                            mStreamRequest.Dispose();
-                        }
-                        catch
-                        {
-                        }
-                    }
-                    catch (WebException ex) when (ex.Response != null)
-                    {
-                        if (ex.Response != null)
-                        {
-                            HttpWebResponse errorResponse = (HttpWebResponse)ex.Response;
-                            Stream respStream = errorResponse.GetResponseStream();
-                            StreamReader sr = new StreamReader(respStream, Encoding.UTF8);
-                            String enc_json_error = sr.ReadToEnd();
-                            respStream.Close();
-                            msg_request = enc_json_Data;
-                            msg_response = enc_json_error;
-
-                            try
+                            if (errorResponse.StatusCode == HttpStatusCode.Unauthorized || errorResponse.StatusCode == HttpStatusCode.Forbidden)
                             {
-                                Service_Response sSRes = new Service_Response();
-                                TNE_ResponseType mTNESSRes = new TNE_ResponseType();
-                                DataContractJsonSerializer errSer;
-                                MemoryStream mStreamResponse = new MemoryStream(Encoding.UTF8.GetBytes(enc_json_error));
-                                if (returnType.Equals(typeof(TNE_ResponseType)))
+                                // faz novo request otoken
+                                if (doTokenRequest)
                                 {
-                                    errSer = new DataContractJsonSerializer(typeof(TNE_ResponseType));
-                                    mTNESSRes = (TNE_ResponseType)errSer.ReadObject(mStreamResponse);
-                                }
-                                else
-                                {
-                                    errSer = new DataContractJsonSerializer(typeof(Service_Response));
-                                    sSRes = (Service_Response)errSer.ReadObject(mStreamResponse);
-                                }
-
-
-                                msg_request = enc_json_Data;
-                                msg_response = enc_json_error;
-
-                                try
-                                {
-                                    if (errorResponse.StatusCode == HttpStatusCode.Unauthorized || errorResponse.StatusCode == HttpStatusCode.Forbidden)
-                                    {
-                                        // faz novo request otoken
-                                        if (doTokenRequest)
-                                        {
-                                            doTokenRequest = false;
-                                            getToken();
-                                            continue;
-                                        }
-                                    }
-                                }
-                                catch (Exception ext)
-                                {
-                                    if (enc_json_error.ToLower().Contains("token"))
-                                    {
-                                        getToken();
-                                        continue;
-                                    }
-                                }
-
-                                if (returnType.Equals(typeof(TNE_ResponseType)))
-                                {
-                                    if (mTNESSRes.Status.Equals(""))
-                                    {
-                                        mTNESSRes.Status = ((int)errorResponse.StatusCode).ToString();
-                                    }
-                                    mTNEServiceResponse = mTNESSRes;
-                                }
-                                else
-                                {
-                                    if (sSRes.Status.Equals(""))
-                                    {
-                                        sSRes.Status = ((int)errorResponse.StatusCode).ToString();
-                                    }
-                                    mServiceResponse = sSRes;
-                                }
-                            }
-                            catch
-                            {
-                                enc_json_error = StatUtils.ReplaceUnicodeChars(enc_json_error);
-                                enc_json_error = enc_json_error.Replace("\"", "");
-                                if (returnType.Equals(typeof(TNE_ResponseType)))
-                                {
-                                    mTNEServiceResponse.Exception = true;
-                                    mTNEServiceResponse.ExceptionMessage = enc_json_error;
-                                }
-                                else
-                                {
-                                    mServiceResponse.Exception = true;
-                                    mServiceResponse.ExceptionMessage = enc_json_error;
+                                    doTokenRequest = false;
+                                    getToken();
+                                    continue;
                                 }
                             }
                         }
+                        catch (Exception ext)
+                        {
+                            if (enc_json_error.ToLower().Contains("token"))
+                            {
+                                getToken();
+                                continue;
+                            }
+                        }
+
+                        if (returnType.Equals(typeof(TNE_ResponseType)))
+                        {
+                            if (mTNESSRes.Status.Equals(""))
+                            {
+                                mTNESSRes.Status = ((int)errorResponse.StatusCode).ToString();
+                            }
+                            mTNEServiceResponse = mTNESSRes;
+                        }
+                        else
+                        {
+                            if (sSRes.Status.Equals(""))
+                            {
+                                sSRes.Status = ((int)errorResponse.StatusCode).ToString();
+                            }
+                            mServiceResponse = sSRes;
+                        }
                     }
-                    catch (Exception ex)
+                    catch
                     {
+                        enc_json_error = StatUtils.ReplaceUnicodeChars(enc_json_error);
+                        enc_json_error = enc_json_error.Replace("\"", "");
                         if (returnType.Equals(typeof(TNE_ResponseType)))
                         {
                             mTNEServiceResponse.Exception = true;
-                            mTNEServiceResponse.ExceptionMessage = ex.Message;
+                            mTNEServiceResponse.ExceptionMessage = enc_json_error;
                         }
                         else
                         {
                             mServiceResponse.Exception = true;
-                            mServiceResponse.ExceptionMessage = ex.Message;
+                            mServiceResponse.ExceptionMessage = enc_json_error;
                         }
                     }
-                    
                 }
+                catch (Exception ex)
+                {
+                    if (returnType.Equals(typeof(TNE_ResponseType)))
+                    {
+                        mTNEServiceResponse.Exception = true;
+                        mTNEServiceResponse.ExceptionMessage = ex.Message;
+                    }
+                    else
+                    {
+                        mServiceResponse.Exception = true;
+                        mServiceResponse.ExceptionMessage = ex.Message;
+                    }
+                }
+                
                 break;
             }
 
