@@ -318,7 +318,7 @@ namespace CalvaFen
                     StringBuilder sb = new StringBuilder();
                     foreach (byte b in hash)
                     {
-                        sb.Append(b.ToString("x2").ToLower());
+                        sb.Append(b.ToString("x2"));
                     }
 
                     md5String = sb.ToString();

@@ -613,7 +613,7 @@ namespace CalvaFen
 			try
 			{
 				cConnMaster.Open();
-				SqlCommand cmd = new SqlCommand(); ;
+				SqlCommand cmd = new SqlCommand();
 				cmd.Parameters.Add("@Codigo", SqlDbType.VarChar, 4).Value = this.mSqlDB.Substring(this.mSqlDB.Length - 4);
 
 				cmd.CommandText = "Select Count(NumRegisto) as Contagem from ##TabacoServiceStop With (NoLock) Where Empresa=@Codigo";
