@@ -2361,7 +2361,7 @@ namespace CalvaFen
                     string sMessageTimeLong = Get_DateTime_Long(dDataSys, false); 
 
                     int destination_id1 = MainMod.drint(rs["Destination_ID1"]);
-                    string[] destintation_RAMOU = rs["Instalacoes"].ToString().Split(MainMod.sepDinamicos, StringSplitOptions.RemoveEmptyEntries);
+                    string[] destination_ids = rs["Instalacoes"].ToString().Split(MainMod.sepDinamicos, StringSplitOptions.RemoveEmptyEntries);
 
 					sMessageTimeLong = sMessageTimeLong.Replace("<@>", "-");
 					sMessageTimeLong = sMessageTimeLong.Replace("<#>", ":");
@@ -2419,15 +2419,15 @@ namespace CalvaFen
 								lEdp.Destination_ID1 = destination_id1;
 								if (destination_id1 == 2)
 								{
-									lEdp.Destination_ID2 = destintation_RAMOU[0];
+									lEdp.Destination_ID2 = destination_ids[0];
 								}
 								else if (destination_id1 == 3)
 								{
-									lEdp.Destination_ID3 = destintation_RAMOU;
+									lEdp.Destination_ID3 = destination_ids;
 								}
 								else if (destination_id1 == 4)
 								{
-									lEdp.Destination_ID4 = destintation_RAMOU;
+									lEdp.Destination_ID4 = destination_ids;
 								}
 								else if (destination_id1 == 1)
 								{
@@ -2466,15 +2466,15 @@ namespace CalvaFen
 								lEdp2.Destination_ID1 = destination_id1;
 								if (destination_id1 == 2)
 								{
-									lEdp2.Destination_ID2 = destintation_RAMOU[0];
+									lEdp2.Destination_ID2 = destination_ids[0];
 								}
 								else if (destination_id1 == 3)
 								{
-									lEdp2.Destination_ID3 = destintation_RAMOU;
+									lEdp2.Destination_ID3 = destination_ids;
 								}
 								else if (destination_id1 == 4)
 								{
-									lEdp2.Destination_ID4 = destintation_RAMOU;
+									lEdp2.Destination_ID4 = destination_ids;
 								}
 								else if (destination_id1 == 1)
 								{
