@@ -2955,14 +2955,6 @@ namespace CalvaFen
                     resp = (Service_Response)this.mDentsuCom.MakeRequest(op.Endpoint, objRequest, op.DentsuRouter);
                 }
 
-                string Resp = resp.getStringRepresentation();
-
-                bool resp_true = false;
-                if (resp.Status.Equals("202"))
-                {
-                    resp_true = true;
-                }
-
                 if (this.checkHttpStatus_RequestAgain(resp.Status, resp.Code))
                 {
                     l_Estado = "P";
@@ -3157,14 +3149,6 @@ namespace CalvaFen
                 else
                 {
                     resp = (Service_Response)this.mDentsuCom.MakeRequest(op.Endpoint, objRequest, op.DentsuRouter);
-                }
-
-                string Resp = resp.getStringRepresentation();
-
-                bool resp_true = false;
-                if (resp.Status.Equals("202"))
-                {
-                    resp_true = true;
                 }
 
                 if (this.checkHttpStatus_RequestAgain(resp.Status, resp.Code))
@@ -3513,14 +3497,6 @@ namespace CalvaFen
                 else
                 {
                     resp = (Service_Response)this.mDentsuCom.MakeRequest(op.Endpoint, objRequest, op.DentsuRouter);
-                }
-
-                string Resp = resp.getStringRepresentation();
-
-                bool resp_true = false;
-                if (resp.Status.Equals("202"))
-                {
-                    resp_true = true;
                 }
 
                 if (this.checkHttpStatus_RequestAgain(resp.Status, resp.Code))
