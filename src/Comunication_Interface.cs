@@ -427,7 +427,7 @@ namespace CalvaFen
                                 }
                             }
                         }
-                        catch (Exception ext)
+                        catch (Exception)
                         {
                             if (enc_json_error.ToLower().Contains("token"))
                             {

@@ -2367,9 +2367,7 @@ namespace CalvaFen
 					sMessageTimeLong = sMessageTimeLong.Replace("<#>", ":");
 
 					string l_EOID = rs["EO_ID"].ToString();
-                    string l_EO_Code = "";
                     string l_F_ID = rs["F_ID"].ToString();
-                    string l_M_ID = "";
 					string l_F_IDEmpresa = rs["F_IDEmpresa"].ToString();
 					string uiStr = string.Format("{0}{1}", rs["UI"].ToString(), rs["Palete"].ToString());
                     if (rs["TipoUI"].Equals("A"))
