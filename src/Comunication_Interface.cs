@@ -309,11 +309,13 @@ namespace CalvaFen
                 req.UserAgent = "Jalridor";
                 req.Headers.Add("Authorization", String.Format("Bearer {0}", mToken));
 
+                // envia o texto verificado, o mesmo do hash e do log
+                byte[] body = Encoding.UTF8.GetBytes(enc_json_Data);
+
                 if (mCreateHash)
                 {
                     System.Security.Cryptography.MD5 md5Hash = System.Security.Cryptography.MD5.Create();
-                    byte[] encoded_request = System.Text.Encoding.UTF8.GetBytes(enc_json_Data);
-                    byte[] hash = md5Hash.ComputeHash(encoded_request);
+                    byte[] hash = md5Hash.ComputeHash(body);
 
                     StringBuilder sb = new StringBuilder();
                     foreach (byte b in hash)
@@ -327,10 +329,6 @@ namespace CalvaFen
                 }
 
 
-                // envia o texto verificado, o mesmo do hash e do log
-                byte[] body = Encoding.UTF8.GetBytes(enc_json_Data);
-            
-                
                 HttpWebResponse resp = null;
                 try
                 {
